@@ -13,8 +13,6 @@ using ReflectionStudio.Components.UserControls;
 using ReflectionStudio.Core;
 using ReflectionStudio.Core.Events;
 using ReflectionStudio.Core.Helpers;
-using ReflectionStudio.Core.Constant;
-using ReflectionStudio.Utility.Logging;
 
 using System.ComponentModel;
 using System.Windows.Controls;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Data.OracleClient;
 using Intex.Tools;
-using OLPManFacade;
+using ReflectionStudio.Core.Helpers;
 using INTEX.DataBase;
 using INTEX.DataBase.Tools;
 using System.Collections;
