@@ -13,7 +13,7 @@ namespace INTEX.DataBase.Tools
     /// </summary>
     public class FLT2INTEX : BaseFunction
     {
-        // The tables that the conversion produces, in the order they are written, with their keys.
+        // The tables that the conversion produces, with their key columns.
         private static readonly Dictionary<string, string> Keys = new Dictionary<string, string>
         {
             { "GSCOLOR", "GSCMANDANT,GSCFARBE" },
