@@ -126,6 +126,9 @@ namespace WPFExcelReport
         void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsRunning = false;
+            // A job queued after the drain loop in AutoRun ended is started here.
+            if (JobQueue.Count > 0)
+                this.bgWorker.RunWorkerAsync();
         }
 
         void bgWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -133,9 +136,8 @@ namespace WPFExcelReport
 
             if (!IsRunning)
             {
-                // IsRunning is set on the worker thread and cleared in RunWorkerCompleted. Either
-                // the completed event or the catch in AutoRun resets it so the next click can
-                // start the worker again.
+                // IsRunning is set on the worker thread and cleared in RunWorkerCompleted or the
+                // catch in AutoRun. The click starts the worker only when it is not busy.
                 IsRunning = true;
                 
             }
@@ -211,13 +213,16 @@ namespace WPFExcelReport
             // The merge copies the rows into a new DataSet. The next click's LoadJob assigns a new
             // SetExt, so a queued job keeps its own rows whatever happens to SetExt later.
             jobdata.Merge(SetExt);
-            JobQueue.Enqueue(jobdata);
-            // Only an idle worker is started. While it runs, a new job is just enqueued, and the
-            // while loop in AutoRun picks it up before the worker finishes.
+            lock (JobQueue)
+            {
+                JobQueue.Enqueue(jobdata);
+            }
+            // Only an idle worker is started. While it runs, a new job is just enqueued: the
+            // while loop in AutoRun picks it up, or RunWorkerCompleted starts the worker again.
             if (IsRunning)
             {
             }
-            else if (!IsRunning)
+            else if (!this.bgWorker.IsBusy)
             {
                 this.bgWorker.RunWorkerAsync();
             }
@@ -295,6 +300,7 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
+                success = false;
                 Tracer.Error(ex.StackTrace, ex);
             }
         }
@@ -316,6 +322,7 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
+                success = false;
                 Tracer.Error(ex.StackTrace, ex);
             }
             return success;
@@ -383,7 +390,10 @@ namespace WPFExcelReport
                 while (JobQueue.Count > 0)
                 {
 
-                    jobdata = JobQueue.Dequeue();
+                    lock (JobQueue)
+                    {
+                        jobdata = JobQueue.Dequeue();
+                    }
                     this.AutoConvert(jobdata);
                 }
             }
@@ -495,7 +505,8 @@ namespace WPFExcelReport
                     else
                     {
                         pass = Upload2Intex(ref jobdata);
-                        EventDispatcher.Instance.RaiseStatus("保存到Intex:", StatusEventType.Success);            
+                        if (pass)
+                            EventDispatcher.Instance.RaiseStatus("保存到Intex:", StatusEventType.Success);            
                     }
 
 

@@ -129,15 +129,15 @@ namespace WPFExcelReport
                 if (StrArray.Length > 0)
                 {
                     string fileName = StrArray[0];
-                    SetExt.ReadXml(fileName);
+                    TargetPath = fileName.Replace(@"\02Incoming\", @"\03Done\");
+                    // The file moves to 03Done before it is read, so a file that fails to parse
+                    // does not stay first in 02Incoming and block the files after it.
+                    File.Move(fileName, TargetPath);
+                    SetExt.ReadXml(TargetPath);
 
                     // The data is returned through setTemp. The local SetExt here hides the field
                     // of the same name, so the field is left untouched.
                     setTemp.Merge(SetExt);
-                    TargetPath = fileName.Replace(@"\02Incoming\", @"\03Done\");
-                    // The file moves to 03Done only after ReadXml succeeds. A file that fails to
-                    // parse stays in 02Incoming and is tried again on the next call.
-                    File.Move(fileName, TargetPath);
                 }
             }
             catch (Exception ex)
@@ -422,9 +422,9 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
-                // After an exception, the returned set holds whatever was merged before the
-                // failure. It can be empty.
+                // The exception is passed on, so the caller writes no job and keeps the workbook.
                 Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
 
             return dataOutPut;
@@ -467,8 +467,8 @@ namespace WPFExcelReport
                         continue;
                     }
 
-                    // One Excel agent is created for the first matching file and reused. It is
-                    // released only in the finally block.
+                    // One Excel agent is created for each matching file and closed after it. The
+                    // finally block releases one that an error left open.
                     if (exAgent == null)
                     {
                         exAgent = new ExcelAgent(fileName);
@@ -501,11 +501,10 @@ namespace WPFExcelReport
                             dataLVM.WriteXml(targetFile);
                         }
 
-                        // File.Copy throws if a "P_" copy of the same name already exists. The
-                        // catch below then ends the whole loop, and the original workbook is not
-                        // deleted.
-                        File.Copy(fileName, sourcePath + @"\P_" + fileNameShort);
+                        // A "P_" copy of the same name from an earlier load is overwritten.
+                        File.Copy(fileName, sourcePath + @"\P_" + fileNameShort, true);
                         exAgent.Close();
+                        exAgent = null;
 
                         // The workbook is closed before it is deleted so Excel no longer holds the
                         // file open.
@@ -1167,6 +1166,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
 
 
@@ -1340,6 +1340,15 @@ namespace WPFExcelReport
             {
                 Tracer.Error(ex.StackTrace, ex);
             }
+            finally
+            {
+                // The parameter workbook's agent is released, so a later load makes its own.
+                if (exAgent != null)
+                {
+                    exAgent.Close();
+                    exAgent = null;
+                }
+            }
 
 
             return result;
@@ -1452,15 +1461,16 @@ namespace WPFExcelReport
                 {
                     resultx = Convert2ABPOS();
 
-                    // ABKOPF, ABPR, ABAUFM, GAAUF and ABFOLGE all come out of Convert2ABPOS.
+                    // ABKOPF, ABPR, ABAUFM, GAAUF and ABFOLGE all come out of Convert2ABPOS. When every
+                    // position is skipped they are not made, so only the tables there are merged.
                     SetExt.Merge(resultx);
 
-                    result.Merge(SetExt.Tables["ABPOS"]);
-                    result.Merge(SetExt.Tables["ABKOPF"]);
-                    result.Merge(SetExt.Tables["ABPR"]);
-                    result.Merge(SetExt.Tables["ABAUFM"]);
-                    result.Merge(SetExt.Tables["GAAUF"]);
-                    result.Merge(SetExt.Tables["ABFOLGE"]);
+                    if (SetExt.Tables.Contains("ABPOS")) result.Merge(SetExt.Tables["ABPOS"]);
+                    if (SetExt.Tables.Contains("ABKOPF")) result.Merge(SetExt.Tables["ABKOPF"]);
+                    if (SetExt.Tables.Contains("ABPR")) result.Merge(SetExt.Tables["ABPR"]);
+                    if (SetExt.Tables.Contains("ABAUFM")) result.Merge(SetExt.Tables["ABAUFM"]);
+                    if (SetExt.Tables.Contains("GAAUF")) result.Merge(SetExt.Tables["GAAUF"]);
+                    if (SetExt.Tables.Contains("ABFOLGE")) result.Merge(SetExt.Tables["ABFOLGE"]);
 
                 }
 

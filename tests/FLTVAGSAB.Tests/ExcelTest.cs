@@ -60,6 +60,7 @@ namespace FLTVAGSAB.Tests
 
             MakeWorkbook(ExcelFile, "PARAM", "MACHINE");
             DataSet result = m_Data.ResetSetDispo();
+            Assert.Null(m_Data.exAgent);
             Assert.Equal(2, result.Tables.Count);
             DataTable table = result.Tables["MACHINE"];
             Assert.Equal(2, table.Rows.Count);

@@ -93,6 +93,12 @@ namespace FLTVAGSAB.Tests
             Assert.Equal(3, Count("SELECT * FROM GASTGA"));
             Assert.Equal(2, Count("SELECT * FROM VAFARBEN"));
 
+            m_Data.Run("UPDATE ABPOS SET ABPZUGKG = '5' WHERE ABPAUFKRS = 'T1'");
+            m_Data.Run("DELETE FROM VAFARBEN");
+            Save();
+            Assert.Equal(2, Count("SELECT * FROM VAFARBEN"));
+            Assert.Equal(1, Count("SELECT * FROM ABPOS WHERE ABPAUFKRS = 'T1' AND ABPART = 'OLD'"));
+
             FLT2INTEX m_wintex = new FLT2INTEX(OracleDB, proxy, "        ");
             m_wintex.ReSet(written, null);
             m_wintex.Delete();
