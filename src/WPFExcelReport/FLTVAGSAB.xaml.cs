@@ -436,10 +436,8 @@ namespace WPFExcelReport
         {
            
                 DataRow drlog;
-                DataSet WorkQueue;
                 try
                 {
-                    WorkQueue = new DataSet();
                     bool pass = true;
                     success = true;
                     failreason = "";

@@ -8,7 +8,6 @@ using Intex.Tools;
 using ReflectionStudio.Core.Helpers;
 using INTEX.DataBase;
 using INTEX.DataBase.Tools;
-using System.Collections;
 using System.IO;
 using System.Xml.Serialization;
 using ReflectionStudio.Core.Events;
@@ -98,10 +97,6 @@ namespace WPFExcelReport
         /// <returns></returns>
         public DataSet GetJob()
         {
-            ArrayList AL = new ArrayList() { "A", "B", "C" };
-
-            string value = (string)AL[0];
-
             DataSet SetExt = new DataSet();
 
             DataSet setTemp = new DataSet();
@@ -160,14 +155,6 @@ namespace WPFExcelReport
         /// <param name="SetOrder"></param>
         public void SaveJob(DataSet SetOrder)
         {
-            ArrayList AL = new ArrayList() { "A", "B", "C" };
-
-            string value = (string)AL[0];
-
-            DataSet SetExt = new DataSet();
-
-            DataSet setTemp = new DataSet();
-
             // The name uses DateTime.ToFileTime, which counts 100 ns ticks, so two saves in quick
             // succession still get different names. GetJob later picks the file up from 01Temp.
             string TargetFile = @"C:\IntexReport\Data\FLTVAGSAB\01Temp\VVVK" + DateTime.Now.ToFileTime().ToString() + ".XML";
@@ -247,9 +234,6 @@ namespace WPFExcelReport
             int startRow = 3;
 
             int startCol = 1;
-
-            startRow = 3;
-            startCol = 1;
 
             foreach (DataRow dwABPOS_EXT in src.Tables["ABPOS_EXT"].Rows)
             {
@@ -346,9 +330,6 @@ namespace WPFExcelReport
             int startRow = 3;
 
             int startCol = 1;
-
-            startRow = 3;
-            startCol = 1;
 
             foreach (DataRow dwABPOS in src.Tables["ABPOS_EXT"].Rows)
             {
@@ -450,7 +431,6 @@ namespace WPFExcelReport
                 
                 string fileName;
                 string fileNameShort;
-                string fileNameTarget;
 
                 
                 foreach (string fileX in fileNames)
@@ -477,8 +457,6 @@ namespace WPFExcelReport
 
                     if (File.Exists(fileName))
                     {
-                        dataLVM = new DataSet();
-
                         // The last argument of LoadDataTableDef is passed as 50 here and as 100
                         // when loading the parameter sheet in ResetSetDispo.
                         dataLVM = exAgent.LoadDataTableDef(fileName, "", 50);
@@ -543,8 +521,6 @@ namespace WPFExcelReport
         public DataSet Convert2GSCOLOR()
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "GSCOLOR_MAP";
             DataTable setMap = new DataTable();
 
@@ -595,8 +571,6 @@ namespace WPFExcelReport
         public DataSet Convert2GASTGA()
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "GASTGA_MAP";
             DataTable setMap = new DataTable();
 
@@ -645,8 +619,6 @@ namespace WPFExcelReport
         public DataSet Convert2GZKON()
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "GZKON_MAP";
             DataTable setMap = new DataTable();
 
@@ -695,8 +667,6 @@ namespace WPFExcelReport
         public DataSet Convert2VAFARBEN()
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "VAFARBEN_MAP";
             DataTable setMap = new DataTable();
 
@@ -745,8 +715,6 @@ namespace WPFExcelReport
         public DataSet Convert2ABKOPF(DataRow dwData)
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "ABKOPF_MAP";
             DataTable setMap = new DataTable();
 
@@ -789,7 +757,6 @@ namespace WPFExcelReport
         public DataSet Convert2ABPOS()
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
             DataSet result1 = new DataSet();
             string setName = "ABPOS_MAP";
             DataTable setMap = new DataTable();
@@ -1041,8 +1008,6 @@ namespace WPFExcelReport
         public DataSet Convert2ABPR(DataRow dwData)
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "ABPR_MAP";
             DataTable setMap = new DataTable();
 
@@ -1080,9 +1045,7 @@ namespace WPFExcelReport
             string SampleKRS = "T6", string SampleLFD = "005116", string SamplePOS = "010")
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
             DataSet result1 = new DataSet();
-            OracleCommand resultCmd;
             DataRow dataTemp;
 
             try
@@ -1120,7 +1083,6 @@ namespace WPFExcelReport
 
                 DataTable dataLVM = result1.Tables[0];
                 dataLVM.TableName = "ABFOLGE_MODEL";
-                DataSet setCADVA60;
                 string setName = "ABFOLGE_MAP";
                 DataTable setMap = new DataTable();
 
@@ -1182,8 +1144,6 @@ namespace WPFExcelReport
         public DataSet Convert2ABAUFM(DataRow dwData)
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "ABAUFM_MAP";
             DataTable setMap = new DataTable();
 
@@ -1222,8 +1182,6 @@ namespace WPFExcelReport
         public DataSet Convert2GAAUF713(DataRow dwData)
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "GAAUF713_MAP";
             DataTable setMap = new DataTable();
 
@@ -1260,8 +1218,6 @@ namespace WPFExcelReport
         public DataSet Convert2GAAUF310(DataRow dwData)
         {
             DataSet result = new DataSet();
-            DataSet resultx = new DataSet();
-            DataSet result1 = new DataSet();
             string setName = "GAAUF310_MAP";
             DataTable setMap = new DataTable();
 
@@ -1305,8 +1261,6 @@ namespace WPFExcelReport
             
             try
             {
-                ArrayList AL = new ArrayList();
-
                 string ExcelFile = Path.Combine(PathHelper.ApplicationPath, "Report\\Interface\\PRODSETUP.xls");
                 string Source = Path.Combine(PathHelper.ApplicationPath, "Report\\Interface\\PRODSETUP.XML");
                 if (!File.Exists(ExcelFile))
@@ -1330,7 +1284,6 @@ namespace WPFExcelReport
 
                 dataLVM.WriteXml(Source);
 
-                dataLVM = new DataSet();
                 dataLVM = LoadSetDispo(setID);
 
                 result.Merge(dataLVM);
@@ -1419,7 +1372,6 @@ namespace WPFExcelReport
         {
             DataSet result = new DataSet();
             DataSet resultx = new DataSet();
-            DataTable tmp = new DataTable();
 
             try
             {
