@@ -80,7 +80,7 @@ namespace WPFExcelReport
             {
                 // Null when the view is not yet built or nothing is current, so callers must check
                 // before reading the row.
-                return vwVAFARBEN_EXT.View == null ? null : ((DataRowView)vwVAFARBEN_EXT.View.CurrentItem) == null ? null : ((DataRowView)vwVAFARBEN_EXT.View.CurrentItem).Row;
+                return vwVAFARBEN_EXT.View == null ? null : vwVAFARBEN_EXT.View.CurrentItem == null ? null : ((DataRowView)vwVAFARBEN_EXT.View.CurrentItem).Row;
             }
         }
         private CollectionViewSource vwABPOS_EXT
@@ -91,7 +91,7 @@ namespace WPFExcelReport
         {
             get
             {
-                return vwABPOS_EXT.View == null ? null : ((DataRowView)vwABPOS_EXT.View.CurrentItem) == null ? null : ((DataRowView)vwABPOS_EXT.View.CurrentItem).Row;
+                return vwABPOS_EXT.View == null ? null : vwABPOS_EXT.View.CurrentItem == null ? null : ((DataRowView)vwABPOS_EXT.View.CurrentItem).Row;
             }
         }
         private bool isrun = true;
@@ -189,7 +189,6 @@ namespace WPFExcelReport
                 this.UserID = UserID;
                 m_Data.UserID = UserID;
 
-                this.UserID = UserID;
                 // This builds the date as yyyyMMdd. For month 3, "00"+"3" gives "003", and Right 2
                 // gives "03".
                 m_Data.WorkingDate = DateTime.Now.Year.ToString() + m_Data.Right("00" + DateTime.Now.Month.ToString(), 2) + m_Data.Right("00" + DateTime.Now.Day.ToString(), 2);

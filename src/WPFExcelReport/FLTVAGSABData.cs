@@ -535,7 +535,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "GSCOLOR"
+                where map["FILE"].ToString().Trim() == "GSCOLOR"
                 select map;
 
             var dwYarns =
@@ -585,7 +585,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "GASTGA"
+                where map["FILE"].ToString().Trim() == "GASTGA"
                 select map;
 
             var dwYarns =
@@ -633,7 +633,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "GZKON"
+                where map["FILE"].ToString().Trim() == "GZKON"
                 select map;
 
             var dwYarns =
@@ -681,7 +681,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "VAFARBEN"
+                where map["FILE"].ToString().Trim() == "VAFARBEN"
                 select map;
 
             var dwYarns =
@@ -731,7 +731,7 @@ namespace WPFExcelReport
             // the header takes its values from the first new position of that order.
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "ABKOPF"
+                where map["FILE"].ToString().Trim() == "ABKOPF"
                 select map;
 
 
@@ -792,7 +792,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "ABPOS"
+                where map["FILE"].ToString().Trim() == "ABPOS"
                 select map;
 
             var dwABPOSs =
@@ -812,7 +812,7 @@ namespace WPFExcelReport
                 // Sample keys are normalised by removing spaces and left-padding to a fixed width.
                 // For example, SLFD "5116" becomes "005116", and SPOS "10" becomes "010".
                 SKRS = Right("  " + SKRS.Replace(" ", ""), 2);
-                SLFD = Right("0000000" + SLFD.Replace(" ", "").TrimStart(new char[] { }).TrimEnd(new char[] { }), 6);
+                SLFD = Right("0000000" + SLFD.Replace(" ", "").Trim(), 6);
                 SPOS = Right("000" + SPOS.Replace(" ", ""), 3);
 
                 // Lines with no article, variant or colour get no records at all.
@@ -926,9 +926,9 @@ namespace WPFExcelReport
                 string GAGGVAR = "";
                 string GAGGFARBE = "";
 
-                GAGGART = dataTemp["ABPART"].ToString(); ;
-                GAGGVAR = dataTemp["ABPVAR"].ToString(); ;
-                GAGGFARBE = dataTemp["ABPFARBE"].ToString(); ;
+                GAGGART = dataTemp["ABPART"].ToString();
+                GAGGVAR = dataTemp["ABPVAR"].ToString();
+                GAGGFARBE = dataTemp["ABPFARBE"].ToString();
 
                 // GASTGA_EXT is cleared so that after the merge below it holds only the stock row
                 // for this position's yarn. The GAAUF conversions run after it is in place.
@@ -1021,7 +1021,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "ABPR"
+                where map["FILE"].ToString().Trim() == "ABPR"
                 select map;
 
 
@@ -1098,11 +1098,11 @@ namespace WPFExcelReport
 
                 var dwMap =
                     from map in setMap.AsEnumerable()
-                    where map["FILE"].ToString().Trim().Trim() == "ABFOLGE"
+                    where map["FILE"].ToString().Trim() == "ABFOLGE"
                     select map;
 
                 EventDispatcher.Instance.RaiseStatus("转换ABFOLGE:", StatusEventType.STATUS_MESSAGE2);
-                foreach (var dwRow in dataLVM.Rows)
+                foreach (DataRow dwRow in dataLVM.Rows)
                 {
                     foreach (DataRow dwMapRow in dwMap)
                     {
@@ -1111,9 +1111,9 @@ namespace WPFExcelReport
                         // Each map field's default is set to the sample step's value before
                         // mapping, so fields that are not overridden keep the sample's values. The
                         // map rows are changed in place for later calls.
-                        dwMapRow["DEFAULT"] = ((DataRow)dwRow)[fieldName];
+                        dwMapRow["DEFAULT"] = dwRow[fieldName];
 
-                        Convert2Intex.GetCovnertValue(ref dataTemp, dwMapRow, (DataRow)dwRow);
+                        Convert2Intex.GetCovnertValue(ref dataTemp, dwMapRow, dwRow);
                     }
 
 
@@ -1157,7 +1157,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "ABAUFM"
+                where map["FILE"].ToString().Trim() == "ABAUFM"
                 select map;
 
 
@@ -1195,7 +1195,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "GAAUF"
+                where map["FILE"].ToString().Trim() == "GAAUF"
                 select map;
 
             EventDispatcher.Instance.RaiseStatus("转换GAAUF:" + dwData["ABPAUFKRS"].ToString() +
@@ -1231,7 +1231,7 @@ namespace WPFExcelReport
 
             var dwMap =
                 from map in setMap.AsEnumerable()
-                where map["FILE"].ToString().Trim().Trim() == "GAAUF"
+                where map["FILE"].ToString().Trim() == "GAAUF"
                 select map;
 
             EventDispatcher.Instance.RaiseStatus("转换GAAUF:" + dwData["ABPAUFKRS"].ToString() +
