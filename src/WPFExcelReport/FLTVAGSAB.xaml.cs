@@ -54,7 +54,7 @@ namespace WPFExcelReport
         {
             get
             {
-                // Same yyyyMMdd pattern: day 7 gives "007", and Right 2 gives "07".
+                // The date as yyyyMMdd: for month 3, "00"+"3" gives "003", and Right 2 gives "03".
                 return DateTime.Now.Year.ToString() + m_Data.Right("00" + DateTime.Now.Month.ToString(), 2) + m_Data.Right("00" + DateTime.Now.Day.ToString(), 2);
             }
         }
@@ -189,9 +189,7 @@ namespace WPFExcelReport
                 this.UserID = UserID;
                 m_Data.UserID = UserID;
 
-                // This builds the date as yyyyMMdd. For month 3, "00"+"3" gives "003", and Right 2
-                // gives "03".
-                m_Data.WorkingDate = DateTime.Now.Year.ToString() + m_Data.Right("00" + DateTime.Now.Month.ToString(), 2) + m_Data.Right("00" + DateTime.Now.Day.ToString(), 2);
+                m_Data.WorkingDate = Today;
                 m_Data.MANDANT = MANDANT;
                 m_Data.SPRACHKZ = this.txtSPRACHKZ.Text.Trim();
                 this.txtLogIn.Text = DateTime.Now.ToLocalTime().ToString() + ": " + UserID + "已登录";

@@ -195,7 +195,7 @@ namespace WPFExcelReport
                 VAFKOLL = Left(dwVA10.VAFKOLL + "            ", 5);
                 VAFART = Left(dwVA10.VAFART + "                      ", 24);
                 VAFFARBE = Left(dwVA10.VAFFARBE + "               ", 10);
-                result = INTEXDBC.QueryVAFARBEN("00", VAFKOLL, VAFART, VAFFARBE);
+                result = INTEXDBC.QueryVAFARBEN(ITXMANDANT, VAFKOLL, VAFART, VAFFARBE);
 
                 if (result.Tables.Count == 0)
                 {
@@ -832,7 +832,7 @@ namespace WPFExcelReport
                 // lookup.
                 DataRow dwABPOS_EXT = dwABPOS.Table.Clone().Rows.Add() ;
 
-                dwABPOS_EXT["ABPMANDANT"] = "00";
+                dwABPOS_EXT["ABPMANDANT"] = ITXMANDANT;
                 dwABPOS_EXT["ABPAUFKRS"] = AUFKRS;
                 dwABPOS_EXT["ABPAUFLFD"] = AUFLFD;
                 dwABPOS_EXT["ABPAUFPOS"] = AUFPOS;
@@ -874,7 +874,7 @@ namespace WPFExcelReport
                 EventDispatcher.Instance.RaiseStatus("转换AB50:" + dwABPOS["ABPART"].ToString() + "-" +
                    dwABPOS["ABPFARBE"].ToString(), StatusEventType.STATUS_MESSAGE2);
 
-                DataSet result2 = INTEXDBC.QueryABPOS("00", SKRS, SLFD, SPOS);
+                DataSet result2 = INTEXDBC.QueryABPOS(ITXMANDANT, SKRS, SLFD, SPOS);
 
                 // If the sample query returns no table, conversion stops here and returns only the
                 // records built so far. The ABPOS table itself is not included in that case.
@@ -1072,7 +1072,7 @@ namespace WPFExcelReport
                 SetExt.Tables["ABPOS_NEW"].Rows.Add(dataTemp);
 
 
-                result1 = INTEXDBC.QueryABFOLGE("00", SampleKRS, SampleLFD, SamplePOS);
+                result1 = INTEXDBC.QueryABFOLGE(ITXMANDANT, SampleKRS, SampleLFD, SamplePOS);
 
                 // A sample without a result table yields an empty set, and no work steps are
                 // written.
