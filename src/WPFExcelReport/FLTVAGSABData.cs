@@ -429,14 +429,11 @@ namespace WPFExcelReport
                 string[] fileNames = Directory.GetFiles(sourcePath);
 
                 
-                string fileName;
                 string fileNameShort;
 
                 
-                foreach (string fileX in fileNames)
+                foreach (string fileName in fileNames)
                 {
-                    fileName = fileX;
-
                     fileNameShort = fileName.Substring(fileName.LastIndexOf(@"\") + 1);
                     ReflectionStudio.Core.Events.EventDispatcher.Instance.RaiseStatus("装载:" + fileNameShort + "开始", StatusEventType.STATUS_BARUPDATE);
                     
